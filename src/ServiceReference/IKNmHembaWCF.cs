@@ -16,6 +16,7 @@ namespace KNmHembaBD.ServiceReference {
         object AS_DataRequest(string ProviderName, object[] Data);
         
         [System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKNmHembaWCF/AS_GetProviderNames", ReplyAction="http://kactus/IKNmHembaWCF/AS_GetProviderNamesResponse")]
+        [System.ServiceModel.ServiceKnownTypeAttribute(typeof(object[]))]
         object AS_GetProviderNames();
         
         [System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKNmHembaWCF/AS_GetParams", ReplyAction="http://kactus/IKNmHembaWCF/AS_GetParamsResponse")]
