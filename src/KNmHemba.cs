@@ -15,14 +15,14 @@ namespace KNmHembaBD
     public class KNmHemba : IKNmHemba, IAppServer, IDisposable
     {
         /// <summary>
-        /// Replaced by each Set_Appserver call. After a reconnect, the old channel is not closed
-        /// here.
+        /// Replaced by each Set_Appserver call, which aborts the old channel.
         /// </summary>
         ServiceReference.IKNmHembaWCF com;
 
         /// <summary>
-        /// If the channel breaks or times out, this reconnects and sends the updates once more. Any
-        /// partial effect of the first attempt is not undone.
+        /// If the channel breaks, this reconnects and sends the updates once more. Any partial
+        /// effect of the first attempt is not undone. On a timeout the server may already have
+        /// applied them, so it reconnects and reports the timeout without sending them again.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -54,15 +54,10 @@ namespace KNmHembaBD
 
                 }
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
                 InicializaServer();
-                {
-                    object ret = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                    if (ret == null) return DBNull.Value;
-                    else return ret;
-
-                }
+                throw new COMException(ex.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -492,8 +487,9 @@ namespace KNmHembaBD
         }
 
         /// <summary>
-        /// On a connection failure or timeout, the SQL is sent again after a new login, so a
-        /// statement that ran before the failure may run twice.
+        /// On a connection failure, the SQL is sent again after a new login, so a statement that
+        /// ran before the failure may run twice. On a timeout the statement may already have run,
+        /// so it logs in again and reports the timeout without sending it again.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
@@ -520,16 +516,10 @@ namespace KNmHembaBD
                     return result;
                 }
             }
-            catch (TimeoutException )
+            catch (TimeoutException ex)
             {
                 InicializaServer();
-                {
-                    object[] cpData_in = (object[])pDataIN;
-                    object[] cpData_out;
-                    int result = com.EjecutarSQL(cpData_in, out cpData_out,out pStError);
-                    pDataOUT = cpData_out;
-                    return result;
-                }
+                throw new COMException(ex.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {
@@ -576,8 +566,11 @@ namespace KNmHembaBD
         {
             g_valueA = valueA;
             g_valueB = valueB;
-            // Each call builds a new channel. The one it replaces is not closed here.
+            // Each call builds a new channel and aborts the one it replaces, which is often faulted.
+            IClientChannel old = com as IClientChannel;
             com = (new KactusDiscovery.ServiceWrapper<ServiceReference.IKNmHembaWCF>(valueA, valueB)).Channel;
+            if (old != null)
+                old.Abort();
         }
         void OnChannelFaulted(object sender, EventArgs e)
         {

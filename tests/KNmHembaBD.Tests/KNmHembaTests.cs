@@ -247,8 +247,11 @@ namespace KNmHembaBD.Tests
             Assert.Equal(new object[] { "Clientes", "UPDATE x" }, parameters);
         }
 
+        /// <summary>
+        /// Under Mono a call on a channel whose server restarted fails with a TimeoutException.
+        /// </summary>
         [Fact]
-        public void SessionRestore_AS_GetRecordsAndEjecutarSQLLogInAgainAndResend()
+        public void SessionRestore_AS_GetRecordsIsResentEjecutarSQLAndAS_ApplyUpdatesAreNotOnTimeout()
         {
             LogIn();
             RestartServer();
@@ -259,8 +262,13 @@ namespace KNmHembaBD.Tests
             RestartServer();
             object data;
             string error;
+            Assert.EndsWith("El tiempo de inactividad ha sido superado, por favor ingrese nuevamente", Assert.Throws<COMException>(() => bridge.EjecutarSQL(new object[] { "SELECT 1" }, out data, out error)).Message);
             Assert.Equal(0, bridge.EjecutarSQL(new object[] { "SELECT 1" }, out data, out error));
             Assert.Equal(new object[] { null, "SELECT 1" }, data);
+            RestartServer();
+            int errorCount;
+            Assert.Throws<COMException>(() => bridge.AS_ApplyUpdates("Clientes", new object[] { "alta" }, -1, out errorCount, ref ownerData));
+            Assert.Same(DBNull.Value, bridge.AS_ApplyUpdates("Clientes", new object[] { "alta" }, -1, out errorCount, ref ownerData));
         }
 
         [Fact]
