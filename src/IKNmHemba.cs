@@ -13,7 +13,8 @@ namespace KNmHembaBD
     public interface IKNmHemba
     {
         /// <summary>
-        /// Must be the first call. It creates the channel that every other member uses.
+        /// Must be the first call. It creates the channel that every other member uses. valueA is
+        /// the server's host and valueB its port.
         /// </summary>
         void Set_Appserver(string valueA, string valueB);
 

@@ -547,7 +547,7 @@ namespace KNmHembaBD
 
             // If Set_Appserver was never called, the saved values are null, and so are the values
             // passed here.
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                     throw new COMException(g_Txterror);
@@ -560,12 +560,12 @@ namespace KNmHembaBD
         object g_data_in;
         object g_data_out;
         string g_Txterror;
-        string g_valueA;
-        string g_valueB;
+        string g_host;
+        string g_port;
         public void Set_Appserver(string valueA, string valueB)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = valueA;
+            g_port = valueB;
             // Each call builds a new channel and aborts the one it replaces, which is often faulted.
             IClientChannel old = com as IClientChannel;
             com = (new KactusDiscovery.ServiceWrapper<ServiceReference.IKNmHembaWCF>(valueA, valueB)).Channel;

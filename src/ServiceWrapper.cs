@@ -9,7 +9,7 @@ namespace KactusDiscovery
 
     /// <summary>
     /// Builds the session-mode channel to the application server at
-    /// net.tcp://valueA:valueB/{contract name}.
+    /// net.tcp://host:port/{contract name}.
     /// </summary>
     public class ServiceWrapper<T>
     {
@@ -18,13 +18,10 @@ namespace KactusDiscovery
         /// </summary>
         public T Channel { get; private set; }
 
-        /// <summary>
-        /// valueA is the server's host and valueB its port.
-        /// </summary>
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string host, string port)
         {
             NetTcpBinding binding = new NetTcpBinding(SecurityMode.None);
-            EndpointAddress address = new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/" + typeof(T).Name);
+            EndpointAddress address = new EndpointAddress("net.tcp://" + host + ":" + port + "/" + typeof(T).Name);
             ChannelFactory<T> factory = new ChannelFactory<T>(binding, address);
             KnownTypesSerializerBehavior.ApplyTo(factory.Endpoint.Contract);
             Channel = factory.CreateChannel();
