@@ -57,7 +57,7 @@ namespace KNmHembaBD
             catch (TimeoutException ex)
             {
                 InicializaServer();
-                throw new COMException(ex.GetType().FullName + Message);
+                throw new COMException(ex.GetType().FullName + InactivityMessage);
             }
             catch (Exception ex)
             {
@@ -154,7 +154,7 @@ namespace KNmHembaBD
             {
                 // On timeout, this reports the type name plus the fixed inactivity text and does
                 // not retry. Only a CommunicationException triggers a reconnect here.
-                throw new COMException(ex.GetType().FullName + Message);
+                throw new COMException(ex.GetType().FullName + InactivityMessage);
             }
             catch (Exception ex)
             {
@@ -180,7 +180,7 @@ namespace KNmHembaBD
             }
             catch (TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + Message);
+                throw new COMException(ex.GetType().FullName + InactivityMessage);
             }
             catch (Exception ex)
             {
@@ -206,7 +206,7 @@ namespace KNmHembaBD
             }
             catch (TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + Message);
+                throw new COMException(ex.GetType().FullName + InactivityMessage);
             }
             catch (Exception ex)
             {
@@ -233,7 +233,7 @@ namespace KNmHembaBD
             }
             catch (TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + Message);
+                throw new COMException(ex.GetType().FullName + InactivityMessage);
             }
             catch (Exception ex)
             {
@@ -260,7 +260,7 @@ namespace KNmHembaBD
             }
             catch (TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + Message);
+                throw new COMException(ex.GetType().FullName + InactivityMessage);
             }
             catch (Exception ex)
             {
@@ -331,11 +331,11 @@ namespace KNmHembaBD
             {
                 // Generic has no reconnect. The caller gets the inactivity message and must log in
                 // again.
-                throw new COMException(ex.GetType().FullName + Message);
+                throw new COMException(ex.GetType().FullName + InactivityMessage);
             }
             catch (TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + Message);                
+                throw new COMException(ex.GetType().FullName + InactivityMessage);                
             }
             catch (Exception ex)
             {
@@ -357,11 +357,11 @@ namespace KNmHembaBD
             {
                 // These messages use two spaces between the type name and the text, unlike the
                 // data-request methods, which use none.
-                throw new COMException(ex.GetType().FullName + "  " +  Message);
+                throw new COMException(ex.GetType().FullName + "  " +  InactivityMessage);
             }
             catch (TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " +  Message);
+                throw new COMException(ex.GetType().FullName + "  " +  InactivityMessage);
             }
             catch (Exception ex)
             {
@@ -382,11 +382,11 @@ namespace KNmHembaBD
             }
             catch (CommunicationException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + InactivityMessage);
             }
             catch (TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + InactivityMessage);
             }
             catch (Exception ex)
             {
@@ -415,11 +415,11 @@ namespace KNmHembaBD
             }
             catch (CommunicationException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + InactivityMessage);
             }
             catch (TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + InactivityMessage);
             }
             catch (Exception ex)
             {
@@ -446,11 +446,11 @@ namespace KNmHembaBD
             }
             catch (CommunicationException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + InactivityMessage);
             }
             catch (TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + InactivityMessage);
             }
             catch (Exception ex)
             {
@@ -474,11 +474,11 @@ namespace KNmHembaBD
             }
             catch (CommunicationException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + InactivityMessage);
             }
             catch (TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + InactivityMessage);
             }
             catch (Exception ex)
             {
@@ -519,7 +519,7 @@ namespace KNmHembaBD
             catch (TimeoutException ex)
             {
                 InicializaServer();
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + InactivityMessage);
             }
             catch (Exception ex)
             {
@@ -532,7 +532,7 @@ namespace KNmHembaBD
         /// Fixed user-facing text sent instead of the WCF message when a connection is lost or
         /// times out.
         /// </summary>
-        string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+        string InactivityMessage = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
         public KNmHemba()
         {
