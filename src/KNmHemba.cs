@@ -75,9 +75,9 @@ namespace KNmHembaBD
                 Params = "";
 
             object[] cpParams;
-            // The service contract needs object[]. Any single value is wrapped, e.g. 5 becomes { 5
-            // }.
-            if (Params is object[] && !(Params is DBNull))
+            // The service contract needs object[]. Any single value is wrapped, e.g. 5 becomes
+            // { 5 }.
+            if (Params is object[])
                 cpParams = (object[])Params;
             else
             {
@@ -434,11 +434,7 @@ namespace KNmHembaBD
         {
             try
             {
-                object[] pParametros;
-                pParametros = (object[])pDataIN;
-
-                int result = com.GenerarRMT(pParametros);
-                return result;
+                return com.GenerarRMT((object[])pDataIN);
             }
             catch (FaultException ex)
             {
@@ -462,10 +458,7 @@ namespace KNmHembaBD
         {
             try
             {
-                object[] pParametros;
-                pParametros = (object[])pDataIN;
-
-                com.AsignaEmpresa(pParametros);
+                com.AsignaEmpresa((object[])pDataIN);
                 
             }
             catch (FaultException ex)
